@@ -1,5 +1,4 @@
 using Telridor.VelteVio.Application.Common.Interfaces;
-using Telridor.VelteVio.Domain.Utilities.Extensions;
 using Microsoft.Extensions.Logging;
 using System.Security.Cryptography;
 using System.IO;

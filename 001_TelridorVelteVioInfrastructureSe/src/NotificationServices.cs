@@ -564,10 +564,32 @@ public class NotificationServices : INotificationServices
 
             if (_currentUser.IsUseTelegram)                               
             {
+                foreach (var chatId in (_currentUser.TelegramNumbers ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                {
+                    try
+                    {
+                        await _telegramService.SendMessageAsync(chatId, message);
+                    }
+                    catch (Exception telegramEx)
+                    {
+                        _logger.LogError(telegramEx, $"[SendNotification] Failed to send Telegram message to: {chatId}");
+                    }
+                }
             }
 
             if (_currentUser.IsUseEmails)
             {
+                foreach (var email in (_currentUser.Emails ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                {
+                    try
+                    {
+                        await _mailService.SendAsync(email, _settings.Company, message);
+                    }
+                    catch (Exception mailEx)
+                    {
+                        _logger.LogError(mailEx, $"[SendNotification] Failed to send e-mail to: {email}");
+                    }
+                }
             }
         }
         catch (Exception ex)

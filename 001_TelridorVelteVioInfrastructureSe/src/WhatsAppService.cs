@@ -5,7 +5,6 @@ using Twilio;
 using Twilio.Rest.Api.V2010.Account;
 using Twilio.Types;
 using Microsoft.Extensions.Logging;
-using Telridor.VelteVio.Application.Common.Interfaces.Repositories;
 
 using Microsoft.Extensions.DependencyInjection;
 using Telridor.VelteVio.Domain.Entities;

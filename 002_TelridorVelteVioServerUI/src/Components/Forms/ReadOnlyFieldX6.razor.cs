@@ -3,8 +3,6 @@ using AutoMapper;
 using Telridor.VelteVio.Application;
 using Telridor.VelteVio.Application.Common.Interfaces;
 using Telridor.VelteVio.Application.Common.Interfaces.MediatorWrapper;
-using Telridor.VelteVio.Domain.Extensions;
-using Telridor.VelteVio.Domain.Validation;
 using Telridor.VelteVio.Server.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using ActualLab.Interception.Internal;
-using ActualLab.Internal;
 using ActualLab.Trimming;
 #pragma warning disable CA1010, CA1064, CA2211, MA0160
 #pragma warning disable IL2046, IL2091

@@ -39,6 +39,7 @@ using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats;
 using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.Processing;
+using ResizeMode = SixLabors.ImageSharp.Processing.ResizeMode;
 
 namespace Telridor.VelteVio.Server.UI.Pages.Identity.Users.Components;
 

@@ -1,0 +1,6 @@
+namespace Telridor.VelteVio.Domain.Common.Enums;
+
+public enum UploadType
+{
+    ProfileIcon
+}

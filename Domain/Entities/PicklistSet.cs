@@ -1,0 +1,9 @@
+namespace Telridor.VelteVio.Domain.Entities;
+
+public class PicklistSet
+{
+    public int Id { get; set; }
+    public string Name { get; set; } = default!;
+    public string Value { get; set; } = default!;
+    public string? Text { get; set; }
+}
