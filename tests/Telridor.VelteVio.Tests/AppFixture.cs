@@ -69,6 +69,12 @@ public sealed class AppFixture : WebApplicationFactory<Program>
         PostFormAsync(client, "/pages/authentication/login", "login",
             new() { ["Input.UserName"] = userName, ["Input.Password"] = password, ["Input.RememberMe"] = "false" });
 
+    public async Task InScopeAsync(Func<IServiceProvider, Task> work)
+    {
+        using var scope = Services.CreateScope();
+        await work(scope.ServiceProvider);
+    }
+
     public async Task<T> InScopeAsync<T>(Func<IServiceProvider, Task<T>> work)
     {
         using var scope = Services.CreateScope();
