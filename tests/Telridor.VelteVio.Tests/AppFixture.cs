@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -85,7 +86,8 @@ public sealed class AppFixture : WebApplicationFactory<Program>
     /// A user of the seeded tenant, linked to the plan when one is given, daysAgo days back.
     /// </summary>
     public Task<ApplicationUser> CreateUserAsync(string userName, SubscriptionType? plan = SubscriptionType.Monthly, int daysAgo = 0,
-        bool active = true, string? password = "Passw0rd!", Action<ApplicationUser>? configure = null) => InScopeAsync(async sp =>
+        bool active = true, string? password = "Passw0rd!", Action<ApplicationUser>? configure = null,
+        Action<UserSettings>? settings = null) => InScopeAsync(async sp =>
     {
         var context = sp.GetRequiredService<ApplicationDbContext>();
         var user = new ApplicationUser
@@ -105,10 +107,15 @@ public sealed class AppFixture : WebApplicationFactory<Program>
                 LinkedDate = DateTime.Now.AddDays(-daysAgo)
             });
         }
-        context.UserSettings.Add(new UserSettings { UserId = user.Id, TaskName = userName });
+        var userSettings = new UserSettings { UserId = user.Id, TaskName = userName };
+        settings?.Invoke(userSettings);
+        context.UserSettings.Add(userSettings);
         await context.SaveChangesAsync();
         return user;
     });
+
+    public async Task<RecordedMessage[]> OutsideMessagesAsync(string to) =>
+        (await new HttpClient().GetFromJsonAsync<RecordedMessage[]>($"{OutsideServersUrl}/messages"))!.Where(m => m.To == to).ToArray();
 
     public override async ValueTask DisposeAsync()
     {
