@@ -8,6 +8,8 @@ using Telridor.VelteVio.Server.UI.Storage.Jobs;
 using MudBlazor.Services;
 
 var builder = WebApplication.CreateBuilder(args);
+// Serves the packages' static files (MudBlazor, blazor.web.js) when run from the build output in any environment.
+builder.WebHost.UseStaticWebAssets();
 // A relative storage folder lies under the content root.
 builder.Configuration["FTPStorageDirectory"] = Path.Combine(builder.Environment.ContentRootPath, builder.Configuration["FTPStorageDirectory"] ?? "FtpStorage");
 
