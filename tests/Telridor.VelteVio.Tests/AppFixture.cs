@@ -122,6 +122,7 @@ public sealed class AppFixture : WebApplicationFactory<Program>
         await base.DisposeAsync();
         await OutsideServers.DisposeAsync();
         Smtp.Dispose();
+        Directory.Delete(Root, recursive: true);
     }
 }
 
