@@ -26,6 +26,20 @@ public class StartAndSignInTests(AppFixture app)
         Assert.Contains("Storage Usage", dashboard);
     }
 
+    [Fact]
+    public async Task The_dashboard_charts_the_quota_and_the_used_and_remaining_days_of_the_plan()
+    {
+        await app.CreateUserAsync("planned", SubscriptionType.Monthly, daysAgo: 10, configure: u => u.StorageQuota = 1);
+        var browser = app.Browser();
+        await AppFixture.SignInAsync(browser, "planned", "Passw0rd!");
+
+        var dashboard = await browser.GetStringAsync("/");
+
+        Assert.Contains("Free Space(1GB)", dashboard);
+        Assert.Contains("Used Days(10)", dashboard);
+        Assert.Contains("Remaining Days(20)", dashboard);
+    }
+
     [Theory]
     [InlineData("nobody", null, "Error: User does not exist.")]
     [InlineData("inactive", "active:false", "Error: Your account is inactive. Please contact support.")]
