@@ -5,5 +5,4 @@ public class PicklistSet
     public int Id { get; set; }
     public string Name { get; set; } = default!;
     public string Value { get; set; } = default!;
-    public string? Text { get; set; }
 }

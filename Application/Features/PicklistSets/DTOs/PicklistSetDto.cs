@@ -5,5 +5,4 @@ public class PicklistSetDto
     public int Id { get; set; }
     public string? Name { get; set; }
     public string? Value { get; set; }
-    public string? Text { get; set; }
 }
