@@ -42,6 +42,7 @@ public sealed class AppFixture : WebApplicationFactory<Program>
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
+        builder.UseWebRoot(Directory.CreateDirectory(Path.Combine(Root, "wwwroot")).FullName);
         builder.UseSetting("ConnectionStrings:DefaultConnection", $"Data Source={Path.Combine(Root, "test.db")}");
         builder.UseSetting("FTPStorageDirectory", FtpFolder);
         builder.UseSetting("AdministratorPassword", AdminPassword);
