@@ -4,6 +4,8 @@ using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using Bunit;
+using MudBlazor.Services;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
@@ -70,6 +72,18 @@ public sealed class AppFixture : WebApplicationFactory<Program>
     public static Task<(HttpResponseMessage Response, string Body)> SignInAsync(HttpClient client, string userName, string password) =>
         PostFormAsync(client, "/pages/authentication/login", "login",
             new() { ["Input.UserName"] = userName, ["Input.Password"] = password, ["Input.RememberMe"] = "false" });
+
+    /// <summary>
+    /// A bUnit context with MudBlazor and, behind it, the program's own registrations of the scope.
+    /// </summary>
+    public static BunitContext NewUi(IServiceProvider scoped)
+    {
+        var ui = new BunitContext();
+        ui.JSInterop.Mode = JSRuntimeMode.Loose;
+        ui.Services.AddMudServices();
+        ui.Services.AddFallbackServiceProvider(scoped);
+        return ui;
+    }
 
     public async Task InScopeAsync(Func<IServiceProvider, Task> work)
     {

@@ -2,7 +2,6 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 using Telridor.VelteVio.Application.Common.Interfaces;
 using Telridor.VelteVio.Application.Common.Interfaces.Identity;
 using Telridor.VelteVio.Domain.Common.Enums;
@@ -94,10 +93,7 @@ public class FusionAndSmallServicesTests(AppFixture app)
     public async Task Read_only_fields_render_label_and_value_or_a_read_only_checked_box()
     {
         using var scope = app.Services.CreateScope();
-        await using var ui = new BunitContext();
-        ui.JSInterop.Mode = JSRuntimeMode.Loose;
-        ui.Services.AddMudServices();
-        ui.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+        await using var ui = AppFixture.NewUi(scope.ServiceProvider);
 
         var wide = ui.Render<ReadOnlyFieldX12>(p => p.Add(x => x.Label, "Quota").Add(x => x.Value, 5));
         var half = ui.Render<ReadOnlyFieldX6>(p => p.Add(x => x.Label, "Name").Add(x => x.Value, "ann"));

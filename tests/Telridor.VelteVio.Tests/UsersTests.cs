@@ -6,7 +6,6 @@ using SixLabors.ImageSharp.PixelFormats;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 using Telridor.VelteVio.Application.Common.Interfaces.Identity;
 using Telridor.VelteVio.Application.Common.Interfaces.MultiTenant;
 using Telridor.VelteVio.Application.Common.Security;
@@ -28,10 +27,7 @@ public class UsersTests(AppFixture app)
     public async Task Admin_saves_a_new_user_on_the_users_page_and_reads_it_back()
     {
         using var scope = app.Services.CreateScope();
-        await using var ui = new BunitContext();
-        ui.JSInterop.Mode = JSRuntimeMode.Loose;
-        ui.Services.AddMudServices();
-        ui.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+        await using var ui = AppFixture.NewUi(scope.ServiceProvider);
         ui.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<RoleManager<ApplicationRole>>());
         ui.Render<MudPopoverProvider>();
         var page = ui.Render<Users>(p => p.AddCascadingValue(new UserProfile { UserName = "administrator" }));
