@@ -9,6 +9,7 @@ using MudBlazor;
 using Telridor.VelteVio.Application.Common.Interfaces.Identity;
 using Telridor.VelteVio.Application.Common.Interfaces.MultiTenant;
 using Telridor.VelteVio.Application.Common.Security;
+using Telridor.VelteVio.Application.Features.Identity.DTOs;
 using Telridor.VelteVio.Application.Features.Tenants.DTOs;
 using Telridor.VelteVio.Domain.Common.Enums;
 using Telridor.VelteVio.Domain.Entities;
@@ -65,6 +66,10 @@ public class UsersTests(AppFixture app)
         var stored = Path.Combine(app.Services.GetRequiredService<IWebHostEnvironment>().WebRootPath, saved.ProfilePictureDataUrl!.TrimStart('/'));
         var info = Image.Identify(stored);
         Assert.Equal((128, 128, "PNG"), (info.Width, info.Height, Image.DetectFormat(stored).Name));
+
+        page.FindAll("tr").First(r => r.TextContent.Contains("created@example.test")).QuerySelector("button")!.Click();
+        var superiors = await page.InvokeAsync(() => page.FindComponent<PickSuperiorIdAutocomplete<ApplicationUserDto>>().Instance.SearchFunc!("", default));
+        Assert.Equal(["administrator"], superiors.Select(u => u.UserName).Where(n => n is "administrator" or "created"));
     }
 
     [Fact]
