@@ -24,6 +24,10 @@ public class StartAndSignInTests(AppFixture app)
         Assert.Matches(@"\.BAK\s*</span>[\s\S]*?>2</h5>[\s\S]*?>3KB</h6>", dashboard);
         Assert.Matches(@"\.ZIP\s*</span>[\s\S]*?>1</h5>", dashboard);
         Assert.Contains("Storage Usage", dashboard);
+
+        var (withQuery, _) = await AppFixture.PostFormAsync(app.Browser(), "/pages/authentication/login?ReturnUrl=%2Fidentity%2Fusers%3Ftab%3D1", "login",
+            new() { ["Input.UserName"] = "administrator", ["Input.Password"] = AppFixture.AdminPassword, ["Input.RememberMe"] = "false" });
+        Assert.Equal("http://localhost/identity/users?tab=1&culture=en-US", withQuery.Headers.GetValues("blazor-enhanced-nav-redirect-location").Single());
     }
 
     [Fact]
@@ -41,7 +45,7 @@ public class StartAndSignInTests(AppFixture app)
     }
 
     [Theory]
-    [InlineData("nobody", null, "Error: User does not exist.")]
+    [InlineData("nobody", null, "Error: Invalid login attempt.")]
     [InlineData("inactive", "active:false", "Error: Your account is inactive. Please contact support.")]
     [InlineData("trialover", "FreeTrial:14", "Error: Your free trial Subscription is expaired. Please contact support to get subscription.")]
     [InlineData("monthover", "Monthly:30", "Error: Your account Subscription is expaired. Please contact support to renew subscription.")]

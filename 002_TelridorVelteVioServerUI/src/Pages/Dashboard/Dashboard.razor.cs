@@ -194,9 +194,10 @@ public partial class Dashboard
 
         // Both shares are percentages of DurationDays, filled by GetSubscriptions. For example, 10
         // elapsed of 30 days gives 33.3 and 66.7. They are computed after GetSubscriptions has
-        // run, so the values come from the last matching subscription.
-        var renewedDaysPercentage = ((ElapsedDays * 1.0) / (DurationDays * 1.0)) * 100;
-       var remainingDaysPercentage = ((RemainingDays * 1.0) / (DurationDays * 1.0)) * 100;
+        // run, so the values come from the last matching subscription. With no match DurationDays
+        // stays 0 and, as in the storage chart, the shares are 0 and 100.
+        var renewedDaysPercentage = DurationDays > 0 ? ((ElapsedDays * 1.0) / (DurationDays * 1.0)) * 100 : 0;
+       var remainingDaysPercentage = DurationDays > 0 ? ((RemainingDays * 1.0) / (DurationDays * 1.0)) * 100 : 100;
 
         SubscriptionData = new double[] { renewedDaysPercentage, remainingDaysPercentage };
         Subscriptionlabels = new string[] { "Used Days(" + ElapsedDays.ToString() + ")", $"Remaining Days({RemainingDays})" };
@@ -365,7 +366,7 @@ public partial class Dashboard
                 Type = Path.GetExtension(f) == ".jpg" || Path.GetExtension(f) == ".png"
                                 ? "image" 
                                 : "file",
-                Url = $"{GetFirstFolderInPath(GlobalVariable.FTPStorageDirectory)}/uploads/{userDir}/{GetLastFolderName(Path.GetFullPath(f))}/{Path.GetFileName(f)}",
+                Url = $"{GetFirstFolderInPath(GlobalVariable.FTPStorageDirectory)}/uploads/{userDir}/{Path.GetRelativePath(UserDirectory, f).Replace(Path.DirectorySeparatorChar, '/')}",
                 exe = Path.GetExtension(f)
             }).ToList();
         // Each folder entry carries the recursive size and file count of its own subtree.

@@ -84,7 +84,7 @@ public partial class Login
         ApplicationUser? user = await UserManager.FindByNameAsync(Input.UserName);
         if (user == null)
         {
-            errorMessage = L["Error: User does not exist."];
+            errorMessage = L["Error: Invalid login attempt."];
             return;
         }
 
@@ -137,7 +137,7 @@ public partial class Login
             var userLanguageCode = user.LanguageCode ?? "en-US";
             // Falls back to en-US when the user has no language set, e.g. "/" becomes
             // "/?culture=en-US".
-            var redirectUrlWithCulture = GetLocalReturnUrl(ReturnUrl) + "?culture=" + userLanguageCode;
+            var redirectUrlWithCulture = Microsoft.AspNetCore.WebUtilities.QueryHelpers.AddQueryString(GetLocalReturnUrl(ReturnUrl), "culture", userLanguageCode);
             RedirectTo(redirectUrlWithCulture);
         }
         else if (result.RequiresTwoFactor)

@@ -391,7 +391,7 @@ public partial class UserForm
         // Throws if the file is larger than GlobalVariable.MaxAllowedSize. The browser stream
         // supports only async reads, so it is copied into memory before the synchronous
         // Image.Load.
-        var imgStream = file.OpenReadStream(GlobalVariable.MaxAllowedSize);
+        await using var imgStream = file.OpenReadStream(GlobalVariable.MaxAllowedSize);
         var outStream = new MemoryStream();
         await imgStream.CopyToAsync(outStream);
         // Rewinds the buffer so Image.Load reads from the first byte.
