@@ -72,15 +72,15 @@ namespace Telridor.VelteVio.Infrastructure.Services
                     var creationDate = File.GetCreationTime(file);
                     string subfolder = string.Empty;
 
-                    // OrganizationType is matched by case-insensitive substring, and each keyword
-                    // found is checked in turn.
+                    // OrganizationType is matched by case-insensitive substring, and the first
+                    // keyword found, in the order below, chooses the one folder.
                     if (settings.OrganizationType.Contains("Daily", StringComparison.OrdinalIgnoreCase))
                     {
                         subfolder = creationDate.ToString("yyyy-MM-dd",gregorianCulture);
                         await MoveFileToFolder(file, basePath, subfolder);
                     }
 
-                    if (settings.OrganizationType.Contains("Weekly", StringComparison.OrdinalIgnoreCase))
+                    else if (settings.OrganizationType.Contains("Weekly", StringComparison.OrdinalIgnoreCase))
                     {
                         // With FirstDay and Monday, week 1 is the week holding January 1st, so
                         // numbers run from 1 to 54. The folder name carries no year.
@@ -89,13 +89,13 @@ namespace Telridor.VelteVio.Infrastructure.Services
                         await MoveFileToFolder(file, basePath, subfolder);
                     }
 
-                    if (settings.OrganizationType.Contains("Monthly", StringComparison.OrdinalIgnoreCase))
+                    else if (settings.OrganizationType.Contains("Monthly", StringComparison.OrdinalIgnoreCase))
                     {
                         subfolder = creationDate.ToString("yyyy-MM", gregorianCulture);
                         await MoveFileToFolder(file, basePath, subfolder);
                     }
 
-                    if (settings.OrganizationType.Contains("Yearly", StringComparison.OrdinalIgnoreCase))
+                    else if (settings.OrganizationType.Contains("Yearly", StringComparison.OrdinalIgnoreCase))
                     {
                         subfolder = creationDate.Year.ToString();
                         await MoveFileToFolder(file, basePath, subfolder);

@@ -12,9 +12,10 @@ using Microsoft.Extensions.Logging;
 
 namespace Telridor.VelteVio.Infrastructure.Services;
 
-public class NotificationServices : INotificationServices
+public class NotificationServices : INotificationServices, IDisposable
 {
     private readonly IApplicationDbContext _context;
+    private readonly IServiceScope _scope;
     private readonly ILogger<NotificationServices> _logger;
     private readonly IMailService _mailService;
     private readonly IWhatsAppService _whatsAppService;
@@ -39,8 +40,9 @@ public class NotificationServices : INotificationServices
 
         // The database context is resolved from a scope created here rather than injected, so this
         // service works with its own context instance and not the one in the caller's scope.
-        var scope = scopeFactory.CreateScope();
-        _context = scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
+        // Dispose releases the scope.
+        _scope = scopeFactory.CreateScope();
+        _context = _scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
 
         _logger = logger;
         _mailService = mailService;
@@ -61,6 +63,8 @@ public class NotificationServices : INotificationServices
 
 
     }
+
+    public void Dispose() => _scope.Dispose();
 
     #region Documents Notifications
 
@@ -128,7 +132,7 @@ public class NotificationServices : INotificationServices
                                         + $"📏 حجم النسخة الاحتياطية المرفوعة: *{FormatSize(lastestfilesize)}*\n"
                                         + $"📅 تاريخ التحميل: *{FormatDateTime(DateTime.Now)}*\n"
                                         + $"📏 حجم اخر نسخة احتياطية سابقة: *{FormatSize(preiesfilesize)}*\n"
-                                        + $"📅 تاريخ التحميل: *{FormatDateTime(preiesfilebackupinfo.CreationTimeUtc)}*\n";
+                                        + $"📅 تاريخ التحميل: *{FormatDateTime(preiesfilebackupinfo.CreationTime)}*\n";
                                     
 
                         string notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
@@ -283,7 +287,7 @@ public class NotificationServices : INotificationServices
                 var filesize = fileInfo.Length;
                 var bodycontent = $"⬇️🗒️ تم تنزيل ملف النسخ الاحتياطي *{fileInfo.Name}* بنجاح.\n"
                                 + $"📏 حجم الملف: *{FormatSize(filesize)}*\n"
-                                + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTimeUtc)}*\n"
+                                + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTime)}*\n"
                                 + $"📅 تاريخ التنزيل: *{FormatDateTime(DateTime.Now)}*\n";
 
                 notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
@@ -373,7 +377,7 @@ public class NotificationServices : INotificationServices
                 var filesize = fileInfo.Length;
                 var bodycontent = $"🔐🗒️ تم تشفير ملف النسخ الاحتياطي *{fileInfo.Name}* بنجاح.\n"
                                 + $"📏 حجم الملف: *{FormatSize(filesize)}*\n"
-                                + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTimeUtc)}*\n"
+                                + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTime)}*\n"
                                 + $"📅 تاريخ التشفير: *{FormatDateTime(DateTime.Now)}*\n";
 
                 notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
@@ -419,7 +423,7 @@ public class NotificationServices : INotificationServices
                 var filesize = fileInfo.Length;
                 var bodycontent = $"🔓🗒️ تم فك تشفير ملف النسخ الاحتياطي *{fileInfo.Name}* بنجاح.\n"
                                 + $"📏 حجم الملف: *{FormatSize(filesize)}*\n"
-                                + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTimeUtc)}*\n"
+                                + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTime)}*\n"
                                 + $"📅 تاريخ فك التشفير: *{FormatDateTime(DateTime.Now)}*\n";
 
                 notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
@@ -451,8 +455,8 @@ public class NotificationServices : INotificationServices
         try
         {
 
-            // Any exception stops the scan for all remaining users, and it is logged at
-            // information level.
+            // A failure while reading the settings stops the scan; a failure for one user is
+            // caught in the loop. Both are logged as errors.
             List<UserSettings> usersnotifications = await _userSettingsService.GetAllUserSettingsAsync();
 
             // The time is captured once before the loop, so every user is compared against the
@@ -461,51 +465,59 @@ public class NotificationServices : INotificationServices
 
             foreach (UserSettings userset in usersnotifications)
             {
-                // This overwrites the shared current-user field for each settings row so that
-                // SendNotificationsAsync sends to that user. After the loop the field still holds
-                // the last user loaded, or null.
-                _currentUser = _identityService.GetApplicationUserDtoById(userset.UserId, CancellationToken.None).Result;
-
-                if (_currentUser != null)
+                try
                 {
+                    // This overwrites the shared current-user field for each settings row so that
+                    // SendNotificationsAsync sends to that user. After the loop the field still holds
+                    // the last user loaded, or null.
+                    _currentUser = _identityService.GetApplicationUserDtoById(userset.UserId, CancellationToken.None).Result;
 
-                    // Users whose late-upload flag is off are skipped without a log line.
-                    if (_currentUser.LateUploadNotifications)
+                    if (_currentUser != null)
                     {
-                        #region Late Upload Notifications
-                        string userid = userset.UserId;
-                        string taskName = userset.TaskName;
 
-                        DateTime nextScheduledTime = await _taskTriggerService.GetNextTriggerTimeAsync(userid, taskName);
-
-                        // Only a strictly later current time counts as late. An equal time sends
-                        // nothing.
-                        if (currentTime > nextScheduledTime)
+                        // Users whose late-upload flag is off are skipped without a log line.
+                        if (_currentUser.LateUploadNotifications)
                         {
-                            var notificationsmessages = "";
-                            var bodycontent = $"⏰🚨 لم يتم رفع ملف النسخ الاحتياطي في الوقت المجدول لرفع النسخ الاحتياطية، يرجى مراجعة الاسباب المحتملة .\n"
-                                + $"📅 وقت رفع النسخ المتوقع: *{FormatDateTime(DateTime.Now)}*\n"
-                                + $"⏰ وقت الانتظار: *{_currentUser.SendAlertAfterTimePeriodHour} Hour*\n";
+                            #region Late Upload Notifications
+                            string userid = userset.UserId;
+                            string taskName = userset.TaskName;
 
-                            notificationsmessages =  CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
+                            DateTime nextScheduledTime = await _taskTriggerService.GetNextTriggerTimeAsync(userid, taskName);
 
-                            await SendNotificationsAsync(notificationsmessages);
+                            // Only a strictly later current time counts as late. An equal time sends
+                            // nothing.
+                            if (currentTime > nextScheduledTime)
+                            {
+                                var notificationsmessages = "";
+                                var bodycontent = $"⏰🚨 لم يتم رفع ملف النسخ الاحتياطي في الوقت المجدول لرفع النسخ الاحتياطية، يرجى مراجعة الاسباب المحتملة .\n"
+                                    + $"📅 وقت رفع النسخ المتوقع: *{FormatDateTime(nextScheduledTime)}*\n"
+                                    + $"⏰ وقت الانتظار: *{_currentUser.SendAlertAfterTimePeriodHour} Hour*\n";
 
-                            // After an alert, the trigger's run time is updated. This is the same
-                            // call a successful upload makes.
-                            await _taskTriggerService.UpdateTaskTriggerRunTimeAsync(taskName);
+                                notificationsmessages =  CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
+
+                                await SendNotificationsAsync(notificationsmessages);
+
+                                // After an alert, the trigger's run time is updated. This is the same
+                                // call a successful upload makes.
+                                await _taskTriggerService.UpdateTaskTriggerRunTimeAsync(taskName);
+                            }
+
+                            #endregion Late Upload Notifications
                         }
 
-                        #endregion Late Upload Notifications
+
                     }
-
-
+                }
+                catch (Exception ex)
+                {
+                    // One user's failure is logged and the scan goes on with the next user.
+                    _logger.LogError(ex, "Error in LateUploadNotifications for user {UserId}.", userset.UserId);
                 }
             }
         }
         catch (Exception ex)
         {
-            _logger.LogInformation($"Error in LateUploadNotifications :" + ex.Message + ".");
+            _logger.LogError($"Error in LateUploadNotifications :" + ex.Message + ".");
         }
 
     }

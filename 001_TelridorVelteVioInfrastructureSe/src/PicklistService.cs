@@ -7,9 +7,10 @@ using ZiggyCreatures.Caching.Fusion;
 
 namespace Telridor.VelteVio.Infrastructure.Services;
 
-public class PicklistService : IPicklistService
+public class PicklistService : IPicklistService, IDisposable
 {
     private readonly IApplicationDbContext _context;
+    private readonly IServiceScope _scope;
     private readonly IFusionCache _fusionCache;
     private readonly IMapper _mapper;
 
@@ -19,9 +20,9 @@ public class PicklistService : IPicklistService
     public PicklistService(IFusionCache fusionCache, IServiceScopeFactory scopeFactory, IMapper mapper)
     {
         // The context comes from a scope created in the constructor, so every load by this
-        // instance reuses that one context.
-        var scope = scopeFactory.CreateScope();
-        _context = scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
+        // instance reuses that one context. Dispose releases the scope.
+        _scope = scopeFactory.CreateScope();
+        _context = _scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
         _fusionCache = fusionCache;
         _mapper = mapper;
 
@@ -51,4 +52,6 @@ public class PicklistService : IPicklistService
         OnChange?.Invoke();
     }
     public event Func<Task> OnChange = default!;
+
+    public void Dispose() => _scope.Dispose();
 }

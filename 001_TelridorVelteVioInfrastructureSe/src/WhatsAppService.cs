@@ -5,6 +5,7 @@ using Twilio;
 using Twilio.Rest.Api.V2010.Account;
 using Twilio.Types;
 using Microsoft.Extensions.Logging;
+using Microsoft.EntityFrameworkCore;
 
 using Microsoft.Extensions.DependencyInjection;
 using Telridor.VelteVio.Domain.Entities;
@@ -16,12 +17,13 @@ namespace Telridor.VelteVio.Infrastructure.Services;
 /// IsUseWsQr is "true" or directly through Twilio. QR mode is checked first, so it wins when both
 /// flags are set.
 /// </summary>
-public class WhatsAppService : IWhatsAppService
+public class WhatsAppService : IWhatsAppService, IDisposable
 {
     private readonly TwilioSettings _twilioSettings;
     private readonly ILogger<WhatsAppService> _logger;
     private WebSocket? _webSocket;
     private readonly IApplicationDbContext _context;
+    private readonly IServiceScope _scope;
 
 
     private string ApiUrl = "http://localhost:3000";
@@ -36,10 +38,12 @@ public class WhatsAppService : IWhatsAppService
         _logger = logger;
         
         // The context comes from a scope created here rather than from the caller's scope, so
-        // every queued message goes through this one instance.
-        var scope = scopeFactory.CreateScope();
-        _context = scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
+        // every queued message goes through this one instance. Dispose releases the scope.
+        _scope = scopeFactory.CreateScope();
+        _context = _scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
     }
+
+    public void Dispose() => _scope.Dispose();
 
     public async Task SendWhatsAppMessageAsync(string to, string message)
     {
@@ -201,6 +205,7 @@ public class WhatsAppService : IWhatsAppService
             // Outer loop: iterate over each extracted number
             foreach (var number in numbers)
             {
+                WhatsAppMessage? whatsAppMessage = null;
                 try
                 {
                     _logger.LogInformation($"[WhatsAppService] Processing phone number: {number}");
@@ -228,7 +233,7 @@ public class WhatsAppService : IWhatsAppService
 
                     _logger.LogInformation($"[WhatsAppService] Phone number validated. Creating WhatsAppMessage record...");
 
-                    var whatsAppMessage = new WhatsAppMessage()
+                    whatsAppMessage = new WhatsAppMessage()
                     {
                         Number = phone,
                         Message = txt,
@@ -247,6 +252,11 @@ public class WhatsAppService : IWhatsAppService
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, $"[WhatsAppService] Failed to save message for number: {number}");
+                    // The unsaved row is let go, so the next save does not try it again.
+                    if (whatsAppMessage != null)
+                    {
+                        _context.WhatsAppMessages.Entry(whatsAppMessage).State = EntityState.Detached;
+                    }
                 }
             }
             

@@ -42,6 +42,28 @@ public class NotificationsTests(AppFixture app)
     }
 
     [Fact]
+    public async Task A_queued_row_that_fails_to_save_does_not_fail_the_next_number()
+    {
+        await app.InScopeAsync(async sp =>
+        {
+            var context = (DbContext)sp.GetRequiredService<IApplicationDbContext>();
+            await context.Database.ExecuteSqlRawAsync("CREATE TRIGGER refuse BEFORE INSERT ON WhatsAppMessages WHEN NEW.Number = '201000000005' BEGIN SELECT RAISE(ABORT, 'refused'); END");
+            try
+            {
+                await sp.GetRequiredService<IWhatsAppService>().SendWhatsAppMessageAsync("201000000005, 201000000006", "queued after a failure");
+            }
+            finally
+            {
+                await context.Database.ExecuteSqlRawAsync("DROP TRIGGER refuse");
+            }
+        });
+
+        var queued = await app.InScopeAsync(sp => sp.GetRequiredService<IApplicationDbContext>().WhatsAppMessages
+            .Where(m => m.Message == "queued after a failure").Select(m => m.Number).ToListAsync());
+        Assert.Equal(["201000000006"], queued);
+    }
+
+    [Fact]
     public async Task Without_the_queue_each_number_reaches_twilio()
     {
         var settings = app.Services.GetRequiredService<TwilioSettings>();
@@ -60,12 +82,12 @@ public class NotificationsTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Late_upload_alerts_only_a_user_whose_deadline_has_passed()
+    public async Task Late_upload_alerts_only_a_user_whose_deadline_has_passed_and_one_failing_user_stops_no_other()
     {
-        foreach (var (name, chat, ranAgo) in new[] { ("late", "6661", 120), ("ontime", "6662", 10) })
+        foreach (var (name, chat, ranAgo, hours) in new[] { ("farlate", "6660", 120, 100_000_000), ("late", "6661", 120, 1), ("ontime", "6662", 10, 1) })
         {
             var user = await app.CreateUserAsync(name, configure: u => (u.IsUseTelegram, u.TelegramNumbers) = (true, chat),
-                settings: s => (s.LateUploadNotifications, s.SendAlertAfterTimePeriodHour) = (true, 1));
+                settings: s => (s.LateUploadNotifications, s.SendAlertAfterTimePeriodHour) = (true, hours));
             await app.InScopeAsync(sp =>
             {
                 var context = sp.GetRequiredService<IApplicationDbContext>();

@@ -38,13 +38,16 @@ public class StorageJobsTests(AppFixture app)
     }
 
     [Fact]
-    public async Task The_flat_organize_moves_a_file_into_its_month_folder()
+    public async Task The_flat_organize_moves_a_file_into_its_month_folder_and_the_first_of_two_keywords_chooses()
     {
+        await app.CreateUserAsync("twokeys", configure: u => u.OrganizationSettings = new() { EnableAutoOrganization = true, OrganizationType = "Daily, Monthly" });
         await app.CreateUserAsync("monthly", configure: u => u.OrganizationSettings = new() { EnableAutoOrganization = true, OrganizationType = "Monthly" });
+        var twoKeysCreated = File.GetCreationTime(await DropFileAsync("twokeys", "b.zip"));
         var created = File.GetCreationTime(await DropFileAsync("monthly", "a.zip"));
 
         await app.InScopeAsync(sp => sp.GetRequiredService<IFileOrganizerService>().OrganizeFilesAsync());
 
+        Assert.True(File.Exists(Path.Combine(app.FtpFolder, "uploads", "twokeys", twoKeysCreated.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "b.zip")));
         Assert.True(File.Exists(Path.Combine(app.FtpFolder, "uploads", "monthly", created.ToString("yyyy-MM", CultureInfo.InvariantCulture), "a.zip")));
     }
 
