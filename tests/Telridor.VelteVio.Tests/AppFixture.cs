@@ -69,8 +69,8 @@ public sealed class AppFixture : WebApplicationFactory<Program>
         return (response, await response.Content.ReadAsStringAsync());
     }
 
-    public static Task<(HttpResponseMessage Response, string Body)> SignInAsync(HttpClient client, string userName, string password) =>
-        PostFormAsync(client, "/pages/authentication/login", "login",
+    public static Task<(HttpResponseMessage Response, string Body)> SignInAsync(HttpClient client, string userName, string password, string query = "") =>
+        PostFormAsync(client, "/pages/authentication/login" + query, "login",
             new() { ["Input.UserName"] = userName, ["Input.Password"] = password, ["Input.RememberMe"] = "false" });
 
     /// <summary>

@@ -25,8 +25,7 @@ public class StartAndSignInTests(AppFixture app)
         Assert.Matches(@"\.ZIP\s*</span>[\s\S]*?>1</h5>", dashboard);
         Assert.Contains("Storage Usage", dashboard);
 
-        var (withQuery, _) = await AppFixture.PostFormAsync(app.Browser(), "/pages/authentication/login?ReturnUrl=%2Fidentity%2Fusers%3Ftab%3D1", "login",
-            new() { ["Input.UserName"] = "administrator", ["Input.Password"] = AppFixture.AdminPassword, ["Input.RememberMe"] = "false" });
+        var (withQuery, _) = await AppFixture.SignInAsync(app.Browser(), "administrator", AppFixture.AdminPassword, "?ReturnUrl=%2Fidentity%2Fusers%3Ftab%3D1");
         Assert.Equal("http://localhost/identity/users?tab=1&culture=en-US", withQuery.Headers.GetValues("blazor-enhanced-nav-redirect-location").Single());
     }
 
