@@ -111,7 +111,7 @@ namespace Telridor.VelteVio.Infrastructure.Services
         /// Builds a nested yyyy/MM/Week-n/yyyy-MM-dd tree and records every file's relative path in
         /// the catalogue, whether or not the file is moved.
         /// </summary>
-        public async Task OrganizeFilesHancedAsync()
+        public async Task OrganizeFilesEnhancedAsync()
         {
             var usersSettings = await _identityService.GetUsersSettings();
 

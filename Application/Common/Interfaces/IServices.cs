@@ -18,7 +18,7 @@ public interface IEncryptionService
 public interface IFileOrganizerService
 {
     Task OrganizeFilesAsync();
-    Task OrganizeFilesHancedAsync();
+    Task OrganizeFilesEnhancedAsync();
 }
 
 public interface IFilesService

@@ -33,7 +33,7 @@ public class StorageJobRunner : BackgroundService
 
     public async Task RunOnceAsync()
     {
-        await RunStepAsync<IFileOrganizerService>(s => s.OrganizeFilesHancedAsync());
+        await RunStepAsync<IFileOrganizerService>(s => s.OrganizeFilesEnhancedAsync());
         await RunStepAsync<IRecycleBinService>(s => s.CleanRecycleBinAsync());
         await RunStepAsync<IStorageOptimizerService>(s => s.OptimizeStorageAsync());
         await RunStepAsync<INotificationServices>(s => s.LateUploadNotificationsAsync());
