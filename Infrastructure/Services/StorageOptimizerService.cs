@@ -86,10 +86,10 @@ public class StorageOptimizerService : IStorageOptimizerService
         var groupedFiles = files.GroupBy(f => f.CreationTime.Ticks / period.Ticks).ToList();
         foreach (var group in groupedFiles)
         {
-            // Holds every file in the bucket except the newest; these are the ones deleted.
-            var filesToKeep = group.OrderByDescending(f => f.CreationTime).Skip(1).ToList();
+            // Every file in the bucket except the newest.
+            var filesToDelete = group.OrderByDescending(f => f.CreationTime).Skip(1).ToList();
 
-            foreach (var file in filesToKeep)
+            foreach (var file in filesToDelete)
             {
                 file.Delete();
                 _logger.LogInformation("Deleting file: {FileName}", file.Name);
