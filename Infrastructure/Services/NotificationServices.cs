@@ -85,54 +85,54 @@ public class NotificationServices : INotificationServices, IDisposable
                 }
 
                 // جيب كل ملفات المستخدم مرتبة من الأحدث للأقدم
-                var doc = await _context.Documents
+                var docs = await _context.Documents
                     .Where(u => u.CreatedByUser!.Id == _currentUser.Id)
                     .OrderByDescending(f => f.Created)
                     .ToListAsync();
 
-                if (doc == null)
+                if (docs == null)
                 {
                     return;
                 }
 
                 // لو أقل من ملفين مفيش مقارنة
-                if (doc.Count < 2)
+                if (docs.Count < 2)
                 {
                     return;
                 }
 
                 // الملف الأحدث والتالي
-                var lastestbackupfile = doc.First();
+                var latestbackupfile = docs.First();
                 // With the list sorted newest first, this is the second newest document by its
                 // Created value.
-                var previesbackupfile = doc.Skip(1).First();
+                var previousbackupfile = docs.Skip(1).First();
 
-                //--------------------------------Lastest file-------
-                string lastestbackupfilepath = Path.Combine(Constants.GlobalVariable.FTPStorageDirectory, lastestbackupfile.URL);
+                //--------------------------------Latest file-------
+                string latestbackupfilepath = Path.Combine(Constants.GlobalVariable.FTPStorageDirectory, latestbackupfile.URL);
 
-                //--------------------------------Preies file-------
-                string preiesbackupfilepath = Path.Combine(Constants.GlobalVariable.FTPStorageDirectory, previesbackupfile.URL);
+                //--------------------------------Previous file-------
+                string previousbackupfilepath = Path.Combine(Constants.GlobalVariable.FTPStorageDirectory, previousbackupfile.URL);
 
-                FileInfo lastestfilebackupinfo = new FileInfo(lastestbackupfilepath);
-                FileInfo preiesfilebackupinfo = new FileInfo(preiesbackupfilepath);
+                FileInfo latestfilebackupinfo = new FileInfo(latestbackupfilepath);
+                FileInfo previousfilebackupinfo = new FileInfo(previousbackupfilepath);
 
                 //----------------------------
                 // التحقق من وجود الملفات والمقارنة
-                if (lastestfilebackupinfo.Exists && preiesfilebackupinfo.Exists)
+                if (latestfilebackupinfo.Exists && previousfilebackupinfo.Exists)
                 {
-                    long lastestfilesize = lastestfilebackupinfo.Length;
-                    long preiesfilesize = preiesfilebackupinfo.Length;
+                    long latestfilesize = latestfilebackupinfo.Length;
+                    long previousfilesize = previousfilebackupinfo.Length;
 
                     // Only a strictly smaller size triggers the warning. For example, 900 KB
                     // against 1 MB warns, but equal or larger sizes send nothing and exit quietly.
-                    if (lastestfilesize < preiesfilesize)
+                    if (latestfilesize < previousfilesize)
                     {
                         // الملف الجديد أصغر من السابق - إشعار تحذير
-                        var bodycontent = $"🚨📉 حجم ملف النسخة الاحتياطية  *{lastestfilebackupinfo.Name}* التي تم رفعها *اقل* من حجم اخر نسخة احتياطية سابقة  .\n"
-                                        + $"📏 حجم النسخة الاحتياطية المرفوعة: *{FormatSize(lastestfilesize)}*\n"
+                        var bodycontent = $"🚨📉 حجم ملف النسخة الاحتياطية  *{latestfilebackupinfo.Name}* التي تم رفعها *اقل* من حجم اخر نسخة احتياطية سابقة  .\n"
+                                        + $"📏 حجم النسخة الاحتياطية المرفوعة: *{FormatSize(latestfilesize)}*\n"
                                         + $"📅 تاريخ التحميل: *{FormatDateTime(DateTime.Now)}*\n"
-                                        + $"📏 حجم اخر نسخة احتياطية سابقة: *{FormatSize(preiesfilesize)}*\n"
-                                        + $"📅 تاريخ التحميل: *{FormatDateTime(preiesfilebackupinfo.CreationTime)}*\n";
+                                        + $"📏 حجم اخر نسخة احتياطية سابقة: *{FormatSize(previousfilesize)}*\n"
+                                        + $"📅 تاريخ التحميل: *{FormatDateTime(previousfilebackupinfo.CreationTime)}*\n";
                                     
 
                         string notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
