@@ -24,16 +24,15 @@ namespace Telridor.VelteVio.Infrastructure.Services
         /// </summary>
         public string Encrypt(string directory, string file, string encryptionKey)
         {
-            var backupFolder = directory;
-            if (!Directory.Exists(backupFolder))
+            if (!Directory.Exists(directory))
             {
                 try
                 {
-                    Directory.CreateDirectory(backupFolder);
+                    Directory.CreateDirectory(directory);
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogError($"Can not create encrypt backup. Could not create backup directory at {backupFolder}. Error: {ex.ToString()}.");
+                    _logger.LogError($"Can not create encrypt backup. Could not create backup directory at {directory}. Error: {ex}.");
                     throw;
                 }
             }
@@ -84,23 +83,21 @@ namespace Telridor.VelteVio.Infrastructure.Services
         /// </summary>
         public string Decrypt(string directory, string file, string encryptionKey)
         {
-            var backupFolder = directory;
-            if (!Directory.Exists(backupFolder))
+            if (!Directory.Exists(directory))
             {
-                _logger.LogError("Decryption backup directory does not exist at " + backupFolder + ".");
+                _logger.LogError("Decryption backup directory does not exist at " + directory + ".");
                 return null;
             }
             var decryptedZipOutputFilename = "";
 
             // Decrypt the zipped backup file
-            string encryptedInputFile = file;
             // Removes every ".enc" in the path, not only the extension: "a.enc.zip.enc" becomes
             // "a.zip".
             string decryptedOutputFile = file.Replace(".enc", "");
 
             try
             {
-                using (var inputFileStream = new FileStream(encryptedInputFile, FileMode.Open, FileAccess.Read))
+                using (var inputFileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
                 {
                     // Read the salt from the beginning of the input file
                     var salt = new byte[16];
@@ -127,7 +124,7 @@ namespace Telridor.VelteVio.Infrastructure.Services
             }
             catch (Exception ex)
             {
-                _logger.LogError("Could not decrypt file " + encryptedInputFile + ". Error: " + ex.Message.ToString());
+                _logger.LogError("Could not decrypt file " + file + ". Error: " + ex.Message);
             }
 
             _logger.LogInformation("Decrypted {0} backup{1:'s';'s';''}.", 1, 0);

@@ -142,10 +142,9 @@ namespace Telridor.VelteVio.Infrastructure.Services
                 }
 
                 // Recursively get all files in the target directory and its subdirectories
-                var targetDirectory = basePath;
                 // The search covers all subdirectories, so files sorted on earlier runs are
                 // visited again on every run.
-                string[] files = Directory.GetFiles(targetDirectory, "*.*", SearchOption.AllDirectories);
+                string[] files = Directory.GetFiles(basePath, "*.*", SearchOption.AllDirectories);
                 CultureInfo gregorianCulture = GetGregorianCultureInfo();
                 foreach (var filePath in files)
                 {
@@ -153,7 +152,7 @@ namespace Telridor.VelteVio.Infrastructure.Services
 
                     // A file created on the 15th of a month lands under Week-3, inside the folder
                     // for that day.
-                    var newFolderName = Path.Combine(targetDirectory,
+                    var newFolderName = Path.Combine(basePath,
                                                 fileInfo.CreationTime.ToString("yyyy", gregorianCulture),
                                                 fileInfo.CreationTime.ToString("MM", gregorianCulture),
                                                 $"Week-{GetWeekNumberInMonth(fileInfo.CreationTime)}",

@@ -166,7 +166,7 @@ public class NotificationServices : INotificationServices, IDisposable
     {
         var culture = new CultureInfo("en-US");
         culture.DateTimeFormat.Calendar = new GregorianCalendar();
-        return datetime.ToString("dd-MM-yyyy HH:mm:ss", culture) ?? "";
+        return datetime.ToString("dd-MM-yyyy HH:mm:ss", culture);
     }
 
 
@@ -282,15 +282,13 @@ public class NotificationServices : INotificationServices, IDisposable
 
             if (fileInfo.Exists)
             {
-                var notificationsmessages = "";
-
                 var filesize = fileInfo.Length;
                 var bodycontent = $"⬇️🗒️ تم تنزيل ملف النسخ الاحتياطي *{fileInfo.Name}* بنجاح.\n"
                                 + $"📏 حجم الملف: *{FormatSize(filesize)}*\n"
                                 + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTime)}*\n"
                                 + $"📅 تاريخ التنزيل: *{FormatDateTime(DateTime.Now)}*\n";
 
-                notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
+                var notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
 
                 await SendNotificationsAsync(notificationsmessages);
             }
@@ -328,14 +326,12 @@ public class NotificationServices : INotificationServices, IDisposable
 
             if (fileInfo.Exists)
             {
-                var notificationsmessages = "";
-
                 var filesize = fileInfo.Length;
                 var bodycontent = $"🚫🗑️ تم حذف ملف النسخ الاحتياطي *{fileInfo.Name}* بنجاح.\n"
                                 + $"📏 حجم الملف: *{FormatSize(filesize)}*\n"
                                 + $"📅 تاريخ الحذف: *{FormatDateTime(DateTime.Now)}*\n";
 
-                notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
+                var notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
 
                 await SendNotificationsAsync(notificationsmessages);
             }
@@ -371,16 +367,13 @@ public class NotificationServices : INotificationServices, IDisposable
             if (fileInfo.Exists)
             {
 
-                var notificationsmessages = "";
-
-
                 var filesize = fileInfo.Length;
                 var bodycontent = $"🔐🗒️ تم تشفير ملف النسخ الاحتياطي *{fileInfo.Name}* بنجاح.\n"
                                 + $"📏 حجم الملف: *{FormatSize(filesize)}*\n"
                                 + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTime)}*\n"
                                 + $"📅 تاريخ التشفير: *{FormatDateTime(DateTime.Now)}*\n";
 
-                notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
+                var notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
 
 
                 await SendNotificationsAsync(notificationsmessages);
@@ -418,15 +411,13 @@ public class NotificationServices : INotificationServices, IDisposable
             if (fileInfo.Exists)
             {
 
-                var notificationsmessages = "";
-
                 var filesize = fileInfo.Length;
                 var bodycontent = $"🔓🗒️ تم فك تشفير ملف النسخ الاحتياطي *{fileInfo.Name}* بنجاح.\n"
                                 + $"📏 حجم الملف: *{FormatSize(filesize)}*\n"
                                 + $"📅 تاريخ الرفع: *{FormatDateTime(fileInfo.CreationTime)}*\n"
                                 + $"📅 تاريخ فك التشفير: *{FormatDateTime(DateTime.Now)}*\n";
 
-                notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
+                var notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
 
 
                 await SendNotificationsAsync(notificationsmessages);
@@ -488,12 +479,11 @@ public class NotificationServices : INotificationServices, IDisposable
                             // nothing.
                             if (currentTime > nextScheduledTime)
                             {
-                                var notificationsmessages = "";
                                 var bodycontent = $"⏰🚨 لم يتم رفع ملف النسخ الاحتياطي في الوقت المجدول لرفع النسخ الاحتياطية، يرجى مراجعة الاسباب المحتملة .\n"
                                     + $"📅 وقت رفع النسخ المتوقع: *{FormatDateTime(nextScheduledTime)}*\n"
                                     + $"⏰ وقت الانتظار: *{_currentUser.SendAlertAfterTimePeriodHour} Hour*\n";
 
-                                notificationsmessages =  CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
+                                var notificationsmessages = CreateBackupNotificationArabic(_currentUser.DisplayName, _settings.Company, "🏢", bodycontent);
 
                                 await SendNotificationsAsync(notificationsmessages);
 

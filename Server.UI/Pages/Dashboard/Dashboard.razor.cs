@@ -196,11 +196,11 @@ public partial class Dashboard
         // elapsed of 30 days gives 33.3 and 66.7. They are computed after GetSubscriptions has
         // run, so the values come from the last matching subscription. With no match DurationDays
         // stays 0 and, as in the storage chart, the shares are 0 and 100.
-        var renewedDaysPercentage = DurationDays > 0 ? ((ElapsedDays * 1.0) / (DurationDays * 1.0)) * 100 : 0;
-       var remainingDaysPercentage = DurationDays > 0 ? ((RemainingDays * 1.0) / (DurationDays * 1.0)) * 100 : 100;
+        var renewedDaysPercentage = DurationDays > 0 ? (double)ElapsedDays / DurationDays * 100 : 0;
+       var remainingDaysPercentage = DurationDays > 0 ? (double)RemainingDays / DurationDays * 100 : 100;
 
         SubscriptionData = new double[] { renewedDaysPercentage, remainingDaysPercentage };
-        Subscriptionlabels = new string[] { "Used Days(" + ElapsedDays.ToString() + ")", $"Remaining Days({RemainingDays})" };
+        Subscriptionlabels = new string[] { "Used Days(" + ElapsedDays + ")", $"Remaining Days({RemainingDays})" };
 
         #endregion
 
@@ -208,8 +208,8 @@ public partial class Dashboard
 
         // With no positive quota the chart shows 0% used and 100% free, so no division by a zero
         // quota happens.
-        var UsedStoragePercentage = StorageQuota >0 ? ((UsedStorage * 1.0) / (StorageQuota * 1.0)) * 100 : 0;
-        var AvailableStoragePercentage = StorageQuota >0 ? ((AvailableStorage * 1.0) / (StorageQuota * 1.0)) * 100 : 100;
+        var UsedStoragePercentage = StorageQuota >0 ? UsedStorage / StorageQuota * 100 : 0;
+        var AvailableStoragePercentage = StorageQuota >0 ? AvailableStorage / StorageQuota * 100 : 100;
 
         UsageData = new double[] { UsedStoragePercentage, AvailableStoragePercentage };
         UsageDatalabels = new string[] { "Used Space("+ ConvertSizeToString(UsedStorage) + ")", "Free Space(" + ConvertSizeToString(long.Parse(AvailableStorage.ToString())) + ")" };
@@ -277,9 +277,7 @@ public partial class Dashboard
     /// </summary>
     private static string GetLastFolderName(string path)
     {
-        string directoryPath = Path.GetFileName(Path.GetDirectoryName(path));
-
-        return directoryPath;
+        return Path.GetFileName(Path.GetDirectoryName(path));
     }
 
     /// <summary>
@@ -462,7 +460,7 @@ public partial class Dashboard
         if (!Directory.Exists(path))
             return 0;
 
-        return double.Parse(Directory.GetFiles(path, "*", SearchOption.AllDirectories).Sum(t => new System.IO.FileInfo(t).Length).ToString());
+        return Directory.GetFiles(path, "*", SearchOption.AllDirectories).Sum(t => new System.IO.FileInfo(t).Length);
     }
 
     /// <summary>

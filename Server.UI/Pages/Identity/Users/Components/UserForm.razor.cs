@@ -413,9 +413,6 @@ public partial class UserForm
                 // name ends in .png.
                 image.Save(inStream, PngFormat.Instance);
 
-                var fileName = file.Name;
-                var fileinfo = new FileInfo(fileName);
-                string ext = fileinfo.Extension;
                 // The tick count makes each upload a new file name for the same user.
                 var uploadRequest = new UploadRequest($"{Model.Id}_{DateTime.Now.Ticks}.png", UploadType.ProfileIcon, inStream.ToArray(), false, "", "");
                 var imageUrl = await UploadService.UploadAsync(uploadRequest);
