@@ -196,10 +196,10 @@ public partial class Dashboard
         // elapsed of 30 days gives 33.3 and 66.7. They are computed after GetSubscriptions has
         // run, so the values come from the last matching subscription. With no match DurationDays
         // stays 0 and, as in the storage chart, the shares are 0 and 100.
-        var renewedDaysPercentage = DurationDays > 0 ? (double)ElapsedDays / DurationDays * 100 : 0;
+        var elapsedDaysPercentage = DurationDays > 0 ? (double)ElapsedDays / DurationDays * 100 : 0;
        var remainingDaysPercentage = DurationDays > 0 ? (double)RemainingDays / DurationDays * 100 : 100;
 
-        SubscriptionData = new double[] { renewedDaysPercentage, remainingDaysPercentage };
+        SubscriptionData = new double[] { elapsedDaysPercentage, remainingDaysPercentage };
         Subscriptionlabels = new string[] { "Used Days(" + ElapsedDays + ")", $"Remaining Days({RemainingDays})" };
 
         #endregion
@@ -364,8 +364,8 @@ public partial class Dashboard
                 Type = Path.GetExtension(f) == ".jpg" || Path.GetExtension(f) == ".png"
                                 ? "image" 
                                 : "file",
-                Url = $"{GetFirstFolderInPath(GlobalVariable.FTPStorageDirectory)}/uploads/{userDir}/{Path.GetRelativePath(UserDirectory, f).Replace(Path.DirectorySeparatorChar, '/')}",
-                exe = Path.GetExtension(f)
+                Url = $"{GetFolderName(GlobalVariable.FTPStorageDirectory)}/uploads/{userDir}/{Path.GetRelativePath(UserDirectory, f).Replace(Path.DirectorySeparatorChar, '/')}",
+                Extension = Path.GetExtension(f)
             }).ToList();
         // Each folder entry carries the recursive size and file count of its own subtree.
         var folders = Directory.GetDirectories(folderPath)
@@ -420,9 +420,9 @@ public partial class Dashboard
     /// last segment: "/srv/ftp" becomes "/srv/ftp/", whose parent is "/srv/ftp", named "ftp". An
     /// empty name leaves the result as "".
     /// </summary>
-    private string GetFirstFolderInPath(string path)
+    private string GetFolderName(string path)
     {
-        string firstFolder = "";
+        string folderName = "";
 
         // Make sure the path ends with a directory separator
         if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -434,10 +434,10 @@ public partial class Dashboard
         // Check if the parent directory has a name
         if (parentDirectory.Name != "")
         {
-            firstFolder = parentDirectory.Name;
+            folderName = parentDirectory.Name;
         }
 
-        return firstFolder;
+        return folderName;
     }
 
     /// <summary>
@@ -542,7 +542,7 @@ public partial class Dashboard
 
         public string Url { get; set; }
 
-        public string exe { get; set; }
+        public string Extension { get; set; }
         public long FilesCount { get; set; }
     }
 }
