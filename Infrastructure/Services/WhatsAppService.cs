@@ -209,7 +209,7 @@ public class WhatsAppService : IWhatsAppService, IDisposable
                 try
                 {
                     _logger.LogInformation($"[WhatsAppService] Processing phone number: {number}");
-                    // Step 1: Clean the phone number
+                    // Clean the phone number
                     var phone = CleanPhoneNumber(number);
                     // Removes the '+' so the number is stored bare, e.g. "+62812345678" becomes
                     // "62812345678", which IsValidPhoneNumber requires.
